@@ -244,8 +244,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         strSqlCmd.Append(" SELECT A.PolicyNo,D.GrouID,D.GrouCode,D.FullName AS HeadFullName,C.MembID,C.MembInde,C.ShorName AS MembName,");
                         strSqlCmd.Append(" D.Addr1,D.Addr2,D.Addr3,D.Addr4,D.City,D.PinCode,D.DefaLandLine,D.DefaMobi,D.BusiEmai,D.SubAreaID,D.SubAreaName,");
                         strSqlCmd.Append(" 0 as InsuID,'LIC'as InsuShorName,'Life Insurance Corporation of India' as InsuName,A.Payment,A.DueDate,");
-                        strSqlCmd.Append(" A.DateofPay as DateOfPaym,1 as NumbOfPrem,A.Premium,IIf(IsNull(A.LateFee) OR TRIM(A.LateFee) <> '',0.00,A.LateFee), ");
-                        strSqlCmd.Append(" (IIf(IsNull(A.Premium),0.00,A.Premium) + IIf(IsNull(A.LateFee) OR TRIM(A.LateFee) <> '',0.00,A.LateFee)) as TotaAmou, ");
+                        strSqlCmd.Append(" A.DateofPay as DateOfPaym,1 as NumbOfPrem,A.Premium,IIf(IsNull(A.LateFee) OR TRIM(A.LateFee) = '',0.00,A.LateFee), ");
+                        strSqlCmd.Append(" (IIf(IsNull(A.Premium),0.00,A.Premium) + IIf(IsNull(A.LateFee) OR TRIM(A.LateFee) = '',0.00,A.LateFee)) as TotaAmou, ");
                         strSqlCmd.Append(" A.Details,B.AgencyCd as AgenInit ,D.GrouName ");
                         strSqlCmd.Append(" FROM " + additionalParaFields1 + "(((ComsnOut as A INNER JOIN policies as B ON A.PolicyNo=B.PolicyNo)");
                         strSqlCmd.Append(" INNER JOIN vwBaseMemberAddressTelephone as C ON B.MembID=C.MembID)");
