@@ -92,7 +92,7 @@ namespace JetStandIn
                     continue;
                 }
                 string code = part.Value;
-                code = Regex.Replace(code, @"#\s*([^#]*?)\s*#", m => "'" + System.DateTime.ParseExact(m.Groups[1].Value, LiteralDateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
+                code = Regex.Replace(code, @"#\s*([^#]*?)\s*#", m => "'" + DateTime.ParseExact(m.Groups[1].Value, LiteralDateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
                 code = Regex.Replace(code, @"\[([^\]]+)\]\.(?=\w)", m => ((JetConnection)this.Connection).Attach(m.Groups[1].Value) + ".");
                 code = code.Replace("&", "||");
                 code = Regex.Replace(code, @"\bIsNull\s*\(", "JetIsNull(", RegexOptions.IgnoreCase);
