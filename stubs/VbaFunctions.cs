@@ -23,12 +23,13 @@ namespace JetStandIn
         /// <param name="connection">Open connection</param>
         public static void Declare(SqliteConnection connection)
         {
-            connection.CreateFunction("JetIsNull", (object value) => value == null || value is DBNull, true);
+            Func<object, string> toStored = value => IsNull(value) ? null : Stored(ToDate(value));
+            connection.CreateFunction("JetIsNull", (object value) => IsNull(value), true);
             connection.CreateFunction("Format", (object value, string format) => IsNull(value) ? null : ToDate(value).ToString(NetFormat(format), CultureInfo.InvariantCulture), true);
             connection.CreateFunction("DateAdd", (string interval, long number, object value) => IsNull(value) ? null : Stored(AddInterval(interval, (int)number, ToDate(value))), true);
             connection.CreateFunction("Day", (object value) => IsNull(value) ? null : (object)ToDate(value).Day, true);
-            connection.CreateFunction("DateValue", (object value) => IsNull(value) ? null : Stored(ToDate(value)), true);
-            connection.CreateFunction("CDate", (object value) => IsNull(value) ? null : Stored(ToDate(value)), true);
+            connection.CreateFunction("DateValue", toStored, true);
+            connection.CreateFunction("CDate", toStored, true);
             connection.CreateFunction("Mid", (string text, long start) => text == null ? null : Mid(text, start, text.Length), true);
             connection.CreateFunction("Mid", (string text, long start, long length) => text == null ? null : Mid(text, start, length), true);
             connection.CreateFunction("Int", (object value) => IsNull(value) ? null : (object)(long)Math.Floor(Convert.ToDouble(value, CultureInfo.InvariantCulture)), true);
