@@ -96,7 +96,6 @@ namespace JetStandIn
                 code = Regex.Replace(code, @"\[([^\]]+)\]\.(?=\w)", m => ((JetConnection)this.Connection).Attach(m.Groups[1].Value) + ".");
                 code = code.Replace("&", "||");
                 code = Regex.Replace(code, @"\bIsNull\s*\(", "JetIsNull(", RegexOptions.IgnoreCase);
-                code = Regex.Replace(code, @",\s*\)", ")");
                 sbSql.Append(code);
             }
             return sbSql.ToString();

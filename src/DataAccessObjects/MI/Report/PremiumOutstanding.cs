@@ -103,6 +103,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                             strAgentId = strAgentId + Convert.ToInt64(dvAgent[iLoopCnt].Row[1]).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
                         }
                     }
+                    strLicAgCd = strLicAgCd.TrimEnd(',');
+                    strAgentId = strAgentId.TrimEnd(',');
                 }
 
                 // If dvBranchName !=null store the Branch Name 

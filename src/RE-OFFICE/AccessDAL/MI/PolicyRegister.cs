@@ -114,6 +114,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         else
                         { vmgCondition = vmgCondition + Convert.ToInt64(dvAgency[i].Row[1]).ToString(System.Globalization.CultureInfo.InvariantCulture) + ","; }
                     }
+                    strZHagents = strZHagents.TrimEnd(',');
+                    vmgCondition = vmgCondition.TrimEnd(',');
                 }
 
                 #region "Filter Conditions"

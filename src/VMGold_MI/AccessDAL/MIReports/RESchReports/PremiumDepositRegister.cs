@@ -96,6 +96,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         else
                             strPoliCond = strPoliCond + Convert.ToInt64(dvAgency[count].Row[1]).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
                     }
+                    strNonVMGAgenCond = strNonVMGAgenCond.TrimEnd(',');
+                    strPoliCond = strPoliCond.TrimEnd(',');
                 }
                 #endregion
 
