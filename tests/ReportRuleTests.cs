@@ -23,17 +23,23 @@ namespace Bralerio.Tests
         };
 
         /// <summary>
-        /// VMGold agent IDs filter the VMGold part and empty the LIC part; VMPro agent codes do the reverse
+        /// VMGold agent IDs filter the VMGold part and empty the LIC part; VMPro agent codes do the reverse, with or without the LIC part
         /// </summary>
         /// <param name="agents">Pairs of application and agent</param>
+        /// <param name="showLicData">ShowLicData</param>
         /// <param name="policies">Policies expected from every job</param>
         [Theory]
-        [InlineData(new[] { "VMGold", "7" }, "P-100")]
-        [InlineData(new[] { "VMPro", "Z2" }, "LIC-2")]
-        [InlineData(new[] { "VMGold", "8", "VMPro", "Z1" }, "LIC-1,P-200")]
-        public void AgentsFilterTheirOwnApplication(string[] agents, string policies)
+        [InlineData(new[] { "VMGold", "7" }, true, "P-100")]
+        [InlineData(new[] { "VMPro", "Z2" }, true, "LIC-2")]
+        [InlineData(new[] { "VMGold", "8", "VMPro", "Z1" }, true, "LIC-1,P-200")]
+        [InlineData(new[] { "VMPro", "Z2" }, false, "")]
+        public void AgentsFilterTheirOwnApplication(string[] agents, bool showLicData, string policies)
         {
-            AssertEveryJob(policies, p => p["TempAgencyTable"].Value = ReportDatabase.Agents(agents));
+            AssertEveryJob(policies, p =>
+            {
+                p["TempAgencyTable"].Value = ReportDatabase.Agents(agents);
+                p["ShowLicData"].Value = showLicData;
+            });
         }
 
         /// <summary>

@@ -218,7 +218,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 {
                     sbQuery.Append(" WHERE V.AgenID IN (" + strAgentId + ") AND ");
                 }
-                else if (bShowLICData && strAgentId == "" && strLicAgCd != "")
+                else if (strAgentId == "" && strLicAgCd != "")
                 {
                     sbQuery.Append(" WHERE 1=0 AND ");
                 }

@@ -214,7 +214,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 sbBaseQuery.Append(sbSubJoin);
                 sbBaseQuery.Append(" WHERE V.ProdTypeCode='P'");
 
-                if (showLicData == true && vmgCondition == "" && strZHagents != "")
+                if (vmgCondition == "" && strZHagents != "")
                 {
                     strCondition = " AND 1=0";
                 }

@@ -230,7 +230,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 sbBaseQuery.Append(" INNER JOIN UCBranMast AS B ON S.BranID=B.BranID)");
                 sbBaseQuery.Append(sbSubJoin);        
                 
-                if (showLicData == true && vmgCondition == "" && strZHagents != "")
+                if (vmgCondition == "" && strZHagents != "")
                 {
                     condition = " Where 1=0";
                 }

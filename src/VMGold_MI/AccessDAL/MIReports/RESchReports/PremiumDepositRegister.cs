@@ -215,7 +215,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 strSqlCmd.Append(" INNER JOIN UCSaleChanMast as S ON P.SaleChanID=S.SaleChanID)");
                 strSqlCmd.Append(" INNER JOIN UCBranMast as B ON S.BranID=B.BranID)");
                 strSqlCmd.Append(additionalParaTables);
-                if (showLicData == true && strPoliCond == "" && strNonVMGAgenCond != "")
+                if (strPoliCond == "" && strNonVMGAgenCond != "")
                 {
                     strAgenCond = " Where 1=0";			//LIC or different application
                 }

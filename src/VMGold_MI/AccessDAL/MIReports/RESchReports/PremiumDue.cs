@@ -252,7 +252,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 {
                     strSqlCmd.Append(" WHERE AgenID IN (" + strPoliCond + ") AND ");
                 }
-                else if (showLicData == true && strPoliCond == "" && strNonVMGAgenCond != "")
+                else if (strPoliCond == "" && strNonVMGAgenCond != "")
                 {
                     strSqlCmd.Append(" WHERE 1=0 AND ");
                 }
