@@ -59,7 +59,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             string strInsurerTable = "";
             string strAppPath = "";
             string strCondition = "";
-            string strZHagents = "";
+            string strLicAgCd = "";
             string vmgCondition = "";
             bool showLicData = false;
             bool isDashBoard = false;
@@ -104,11 +104,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     for (int i = 0; i < dvAgency.Count; i++)
                     {
                         if (dvAgency[i].Row["Application"].ToString() == "VMPro")
-                        { strZHagents = strZHagents + "'" + dvAgency[i].Row[1].ToString().Replace("'", "''") + "',"; }
+                        { strLicAgCd = strLicAgCd + "'" + dvAgency[i].Row[1].ToString().Replace("'", "''") + "',"; }
                         else
                         { vmgCondition = vmgCondition + Convert.ToInt64(dvAgency[i].Row[1]).ToString(System.Globalization.CultureInfo.InvariantCulture) + ","; }
                     }
-                    strZHagents = strZHagents.TrimEnd(',');
+                    strLicAgCd = strLicAgCd.TrimEnd(',');
                     vmgCondition = vmgCondition.TrimEnd(',');
                 }
 
@@ -214,7 +214,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 sbBaseQuery.Append(sbSubJoin);
                 sbBaseQuery.Append(" WHERE V.ProdTypeCode='P'");
 
-                if (vmgCondition == "" && strZHagents != "")
+                if (vmgCondition == "" && strLicAgCd != "")
                 {
                     strCondition = " AND 1=0";
                 }
@@ -255,14 +255,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     sbBaseQuery.Append(sbLicSubJoin);
                     sbBaseQuery.Append("WHERE (P.AnnuOpti<>' ' OR P.MatDate=#11/11/1111#) AND P.Annuity<>0 ");
                     sbBaseQuery.Append("AND Status not in('D','M','S','R') ");
-                    if (strZHagents != "")
-                        sbBaseQuery.Append("AND P.AgencyCd in (" + strZHagents + ")");
+                    if (strLicAgCd != "")
+                        sbBaseQuery.Append("AND P.AgencyCd in (" + strLicAgCd + ")");
 
                     if (startDate != "" && endDate != "")
                     {
                         sbBaseQuery.Append(" AND DateAdd('yyyy',P.Term, P.ComDate) >= #" + startDate + "# And DateAdd('yyyy',P.Term, P.ComDate) <= #" + endDate + "#");
                     }
-                    if (vmgCondition != "" && strZHagents == "")
+                    if (vmgCondition != "" && strLicAgCd == "")
                     {
                         sbBaseQuery.Append(" AND 1=0");
                     }

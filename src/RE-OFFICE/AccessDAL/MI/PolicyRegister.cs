@@ -66,7 +66,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             string strProductTable = "";
             string strAppPath = "";
             string condition = "";
-            string strZHagents = "";
+            string strLicAgCd = "";
             string vmgCondition = "";
             string strTableRef = "";
             bool showLicData = false;
@@ -110,11 +110,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     for (int i = 0; i < dvAgency.Count; i++)
                     {
                         if (dvAgency[i].Row["Application"].ToString() == "VMPro")
-                        { strZHagents = strZHagents + "'" + dvAgency[i].Row[1].ToString().Replace("'", "''") + "',"; }
+                        { strLicAgCd = strLicAgCd + "'" + dvAgency[i].Row[1].ToString().Replace("'", "''") + "',"; }
                         else
                         { vmgCondition = vmgCondition + Convert.ToInt64(dvAgency[i].Row[1]).ToString(System.Globalization.CultureInfo.InvariantCulture) + ","; }
                     }
-                    strZHagents = strZHagents.TrimEnd(',');
+                    strLicAgCd = strLicAgCd.TrimEnd(',');
                     vmgCondition = vmgCondition.TrimEnd(',');
                 }
 
@@ -230,7 +230,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 sbBaseQuery.Append(" INNER JOIN UCBranMast AS B ON S.BranID=B.BranID)");
                 sbBaseQuery.Append(sbSubJoin);        
                 
-                if (vmgCondition == "" && strZHagents != "")
+                if (vmgCondition == "" && strLicAgCd != "")
                 {
                     condition = " Where 1=0";
                 }
@@ -270,7 +270,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
                 if (showLicData == true)
                 {
-                    if (strZHagents != "" || (strZHagents == "" && vmgCondition == ""))
+                    if (strLicAgCd != "" || (strLicAgCd == "" && vmgCondition == ""))
                     {
                         sbBaseQuery.Append(" Union ");
                         sbBaseQuery.Append("SELECT PoliKey,PoliNumb as PolicyNumber,Term,PremTerm,PaymMode as PayMode,BranShorName as BranchShortname,");
@@ -281,9 +281,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         sbBaseQuery.Append("HeadAddr3 as Addr3,HeadAddr4 as Addr4,HeadCity as City,HeadPinCode as PinCode,HeadDefaLandLine as DefaultLandline,");
                         sbBaseQuery.Append("HeadDefaMobi as DefaultMobile,HeadFullName,HeadSubAreaName as Area,False as OwnAgency,TaxBene,Nominee,AgencyCd ,GrouName ");
                         sbBaseQuery.Append(" FROM " + sbLicSubQuery + strTableRef + sbLicSubJoin);
-                        if (strZHagents != "")
+                        if (strLicAgCd != "")
                         {                            
-                            sbBaseQuery.Append(" WHERE AgencyCd in (" + strZHagents + ")");
+                            sbBaseQuery.Append(" WHERE AgencyCd in (" + strLicAgCd + ")");
 
                             if (startDate != "" && endDate != "")
                             {

@@ -40,7 +40,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
         {
             DataSet dataSet;
             DataTable dtTable = null;
-            DataView dvUtmGroup = null;
+            DataView dvGroup = null;
             DataView dvPolicyHolder = null;
             DataView dvInsurer = null;
             DataView dvBranch = null;
@@ -79,7 +79,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 endDate = processParameters.Item("EndDate").Value.ToString();
                 showLicData = Convert.ToBoolean(processParameters.Item("ShowLicData").Value.ToString());
 
-                dvUtmGroup = (DataView)processParameters.Item("TempCustomerGroupTable").Value;
+                dvGroup = (DataView)processParameters.Item("TempCustomerGroupTable").Value;
                 dvPolicyHolder = (DataView)processParameters.Item("TempPolicyHolderTable").Value;
                 dvInsurer = (DataView)processParameters.Item("TempInsurerTable").Value;
                 dvBranch = (DataView)processParameters.Item("TempBranchTable").Value;
@@ -176,9 +176,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     #endregion
                 }
 
-                if (dvUtmGroup != null && dvUtmGroup.Count != 0)
+                if (dvGroup != null && dvGroup.Count != 0)
                 {
-                    tempGroupTable = commonLibAccessDAL.CreateTempTable(conn, "[" + tempDBPath + "].TempGrouTable", dvUtmGroup, "GrouID");
+                    tempGroupTable = commonLibAccessDAL.CreateTempTable(conn, "[" + tempDBPath + "].TempGrouTable", dvGroup, "GrouID");
                     additionalParaFields.Append("(");
                     additionalParaTables.Append(" INNER JOIN [" + tempDBPath + "].TempGrouTable as TG ON G.GrouId = TG.IDFld)");
                     additionalParaFields1.Append("(");
@@ -291,7 +291,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 commonLibAccessDAL = null;
                 dvBranch = null;
                 dvSaleChnl = null;
-                dvUtmGroup = null;
+                dvGroup = null;
                 dvPolicyHolder = null;
                 dvInsurer = null;
 

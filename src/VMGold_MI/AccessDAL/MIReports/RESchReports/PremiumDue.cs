@@ -40,7 +40,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
             DataSet dataSet;
             DataTable dtTable = null;
-            DataView dvUtmGroup = null;
+            DataView dvGroup = null;
             DataView dvPolicyHolder = null;
             DataView dvInsurer = null;
             DataView dvBranch = null;
@@ -86,7 +86,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
                 showLicData = Convert.ToBoolean(processParameters.Item("ShowLicData").Value.ToString());
 
-                dvUtmGroup = (DataView)processParameters.Item("TempCustomerGroupTable").Value;
+                dvGroup = (DataView)processParameters.Item("TempCustomerGroupTable").Value;
                 dvPolicyHolder = (DataView)processParameters.Item("TempPolicyHolderTable").Value;
                 dvInsurer = (DataView)processParameters.Item("TempInsurerTable").Value;
                 dvBranch = (DataView)processParameters.Item("TempBranchTable").Value;
@@ -202,9 +202,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     #endregion
                 }
 
-                if (dvUtmGroup != null && dvUtmGroup.Count != 0)
+                if (dvGroup != null && dvGroup.Count != 0)
                 {
-                    tempGroupTable = commonLibAccessDAL.CreateTempTable(conn, "[" + tempDBPath + "].TempGrouTable", dvUtmGroup, "GrouId");
+                    tempGroupTable = commonLibAccessDAL.CreateTempTable(conn, "[" + tempDBPath + "].TempGrouTable", dvGroup, "GrouId");
                     additionalParaFields.Append("(");
                     additionalParaTables.Append(" INNER JOIN [" + tempDBPath + "].TempGrouTable as TC ON vwPolicyDetails.GrouId = TC.IDFld)");
                     additionalParaFields1.Append("(");
@@ -333,7 +333,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 dvAgency = null;
                 dvBranch = null;
                 dvSaleChnl = null;
-                dvUtmGroup = null;
+                dvGroup = null;
                 dvPolicyHolder = null;
                 dvInsurer = null;
                    
