@@ -55,7 +55,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             string tempInsuTable = "";
             string tempGroupTable = "";
             string tempMemberTable = "";
-            string strPoliCond = "";
+            string strVMGAgenCond = "";
             string strAgenCond = "";
             string strNonVMGAgenCond = "";
             bool showLicData = false;
@@ -94,10 +94,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         if (dvAgency[count].Row["Application"].ToString() == "VMPro") // Table Field Name
                             strNonVMGAgenCond = strNonVMGAgenCond + "'" + dvAgency[count].Row[1].ToString().Replace("'", "''") + "',"; //"Value"
                         else
-                            strPoliCond = strPoliCond + Convert.ToInt64(dvAgency[count].Row[1]).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
+                            strVMGAgenCond = strVMGAgenCond + Convert.ToInt64(dvAgency[count].Row[1]).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
                     }
                     strNonVMGAgenCond = strNonVMGAgenCond.TrimEnd(',');
-                    strPoliCond = strPoliCond.TrimEnd(',');
+                    strVMGAgenCond = strVMGAgenCond.TrimEnd(',');
                 }
                 #endregion
 
@@ -215,13 +215,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 strSqlCmd.Append(" INNER JOIN UCSaleChanMast as S ON P.SaleChanID=S.SaleChanID)");
                 strSqlCmd.Append(" INNER JOIN UCBranMast as B ON S.BranID=B.BranID)");
                 strSqlCmd.Append(additionalParaTables);
-                if (strPoliCond == "" && strNonVMGAgenCond != "")
+                if (strVMGAgenCond == "" && strNonVMGAgenCond != "")
                 {
                     strAgenCond = " Where 1=0";			//LIC or different application
                 }
-                else if (strPoliCond != "")
+                else if (strVMGAgenCond != "")
                 {
-                    strAgenCond = " Where P.AgenID IN (" + strPoliCond + ")";
+                    strAgenCond = " Where P.AgenID IN (" + strVMGAgenCond + ")";
                 }
 
                 if ((startDate != "" && endDate != ""))
@@ -239,7 +239,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 if (showLicData == true)
                 {
                     #region To get LIC data
-                    if ((strNonVMGAgenCond != "" || (strNonVMGAgenCond == "" && strPoliCond == "")))
+                    if ((strNonVMGAgenCond != "" || (strNonVMGAgenCond == "" && strVMGAgenCond == "")))
                     {
 
                         strSqlCmd.Append(" Union ");

@@ -70,7 +70,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             string strNonVMGAgenCond = "";
             string licIntro = "";
             string stdIntro = "";
-            string strPoliCond = "";
+            string strVMGAgenCond = "";
             bool IncludeRecordOn = false;
             bool IncludeLapsedOn = false;
             IDbConnection conn = null;
@@ -119,10 +119,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         if (dvAgency[count].Row["Application"].ToString() == "VMPro") // Table Field Name
                             strNonVMGAgenCond = strNonVMGAgenCond + "'" + dvAgency[count].Row[1].ToString().Replace("'", "''") + "',"; //"Value"
                         else
-                            strPoliCond = strPoliCond + Convert.ToInt64(dvAgency[count].Row[1]).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
+                            strVMGAgenCond = strVMGAgenCond + Convert.ToInt64(dvAgency[count].Row[1]).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
                     }
                     strNonVMGAgenCond = strNonVMGAgenCond.TrimEnd(',');
-                    strPoliCond = strPoliCond.TrimEnd(',');
+                    strVMGAgenCond = strVMGAgenCond.TrimEnd(',');
                 }
 
                 #endregion
@@ -248,11 +248,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 strSqlCmd.Append(" FROM " + additionalParaFields + "(((vwPolicyDetails INNER JOIN UXPoliPremSche X on vwPolicyDetails.Polikey= X.Polikey) INNER JOIN UCSaleChanMast AS S ON vwPolicyDetails.SaleChanID=S.SaleChanID)");
                 strSqlCmd.Append(" INNER JOIN UCBranMast AS B ON S.BranID=B.BranID)");
                 strSqlCmd.Append(additionalParaTables);
-                if (strPoliCond != "")
+                if (strVMGAgenCond != "")
                 {
-                    strSqlCmd.Append(" WHERE AgenID IN (" + strPoliCond + ") AND ");
+                    strSqlCmd.Append(" WHERE AgenID IN (" + strVMGAgenCond + ") AND ");
                 }
-                else if (strPoliCond == "" && strNonVMGAgenCond != "")
+                else if (strVMGAgenCond == "" && strNonVMGAgenCond != "")
                 {
                     strSqlCmd.Append(" WHERE 1=0 AND ");
                 }
@@ -292,7 +292,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     {
                         strSqlCmd.Append(" WHERE AgencyCd IN (" + strNonVMGAgenCond + ") AND ");
                     }
-                    else if (showLicData == true && strPoliCond != "" && strNonVMGAgenCond == "")
+                    else if (showLicData == true && strVMGAgenCond != "" && strNonVMGAgenCond == "")
                     {
                         strSqlCmd.Append(" WHERE 1=0 AND ");
                     }
