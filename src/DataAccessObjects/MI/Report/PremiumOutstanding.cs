@@ -42,7 +42,6 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             StringBuilder sbSqlCondn3LIC = new StringBuilder();
             StringBuilder sbSqlCondn1LIC = new StringBuilder();
             
-            string remarks = "", remarks1 = "";
             string strAgentId = "";
             string strLicAgCd = "";
 
@@ -77,15 +76,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
                 if (Convert.ToBoolean(processParameters.Item("Intimation").Value.ToString()))
                 {
-                    dtIntiDetails = new System.Data.DataTable();
                     dtIntiDetails = dataLibrary.GetDataTable("Select Introduction,Conclusion From UXIntiMast Where Type = 'F' and IntiID = 2", CommandType.Text);
                     if (dtIntiDetails.Rows.Count > 0)
                     {
-                        remarks = Convert.ToString(dtIntiDetails.Rows[0]["Introduction"]);
-                        remarks1 = Convert.ToString(dtIntiDetails.Rows[0]["Conclusion"]);
-
-                        processParameters.Item("ParagraphBefore").Value = remarks;
-                        processParameters.Item("ParagraphAfter").Value = remarks1;
+                        processParameters.Item("ParagraphBefore").Value = Convert.ToString(dtIntiDetails.Rows[0]["Introduction"]);
+                        processParameters.Item("ParagraphAfter").Value = Convert.ToString(dtIntiDetails.Rows[0]["Conclusion"]);
                     }
 
                 }

@@ -68,8 +68,6 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             StringBuilder strSqlCmd = new StringBuilder();
             string inClause = "";
             string strNonVMGAgenCond = "";
-            string licIntro = "";
-            string stdIntro = "";
             string strVMGAgenCond = "";
             bool IncludeRecordOn = false;
             bool IncludeLapsedOn = false;
@@ -97,18 +95,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 IncludeLapsedOn = Convert.ToBoolean(processParameters.Item("IncludeLapsed").Value.ToString());
 
 
-                bool chkOn = Convert.ToBoolean(processParameters.Item("Intimation").Value.ToString());
-                if (chkOn == true)
+                if (Convert.ToBoolean(processParameters.Item("Intimation").Value.ToString()))
                 {
-                    System.Data.DataTable getTable = new System.Data.DataTable();
-                    getTable = dataLibrary.GetDataTable("Select Introduction,Conclusion From UXIntiMast Where Type = 'F' and IntiID = 2", System.Data.CommandType.Text);
+                    DataTable dtIntiDetails = dataLibrary.GetDataTable("Select Introduction,Conclusion From UXIntiMast Where Type = 'F' and IntiID = 2", CommandType.Text);
 
-                    if (getTable.Rows.Count > 0)
+                    if (dtIntiDetails.Rows.Count > 0)
                     {
-                        licIntro = System.Convert.ToString(getTable.Rows[0]["Introduction"]);
-                        stdIntro = System.Convert.ToString(getTable.Rows[0]["Conclusion"]);
-                        processParameters.Item("ParagraphBefore").Value = licIntro;
-                        processParameters.Item("ParagraphAfter").Value = stdIntro;
+                        processParameters.Item("ParagraphBefore").Value = Convert.ToString(dtIntiDetails.Rows[0]["Introduction"]);
+                        processParameters.Item("ParagraphAfter").Value = Convert.ToString(dtIntiDetails.Rows[0]["Conclusion"]);
                     }
                 }
                 #region VMG Agency
