@@ -265,7 +265,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     inClause = inClause + ",4"; // Added Lapsed status
                 }
 
-                strSqlCmd.Append(" X.DueDate between #" + startDate + " # AND # " + endDate + "#");
+                strSqlCmd.Append(" X.DueDate between #" + startDate + "# AND #" + endDate + "#");
                 strSqlCmd.Append(" And vwPolicyDetails.PoliStatCode NOT IN (" + inClause + ")");
                 strSqlCmd.Append(" And vwPolicyDetails.PaymMode <> 'S'");
 
