@@ -32,9 +32,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
         }
 
         /// <summary>
-        /// Create datatabel based on CommonLib parameters.
+        /// Create datatable based on the report parameters.
         /// </summary>
-        /// <param name="processParameters">Type of CommonLib Parameters</param>
+        /// <param name="processParameters">Process Parameter Object</param>
         /// <returns></returns>
         public DataSet ProcessReportData(ProcessParameters processParameters)
         {
