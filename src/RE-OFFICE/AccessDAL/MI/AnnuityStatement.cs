@@ -290,13 +290,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 dvAgency = null;
                 dvBranch = null;
                 dvSalesChannel = null;
-                dvPolicyHolder = null;
                 sbBaseQuery = null;
                 sbSubQuery = null;
                 sbSubJoin = null;
                 sbLicSubJoin = null;
                 sbLicSubQuery = null;
-                sbBaseQuery = null;
             }
             return reportData;
         }
