@@ -57,7 +57,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             string strBranchTable = "";
             string strSaleChnTable = "";
             string strInsurerTable = "";
-            string strAppPath = "";
+            string strTempDBPath = "";
             string strCondition = "";
             string strLicAgCd = "";
             string vmgCondition = "";
@@ -75,7 +75,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             {
                 this.commonLibAccessDAL = new CommonLib(this.dataLibrary);
                 con = this.dataLibrary.GetConnection();
-                strAppPath = ConfigurationManager.AppSettings["TempDBPath"];
+                strTempDBPath = ConfigurationManager.AppSettings["TempDBPath"];
                 startDate = processParameters["StartDate"].Value.ToString();
                 endDate = processParameters["EndDate"].Value.ToString();
                 showLicData = Convert.ToBoolean(processParameters["ShowLicData"].Value.ToString());
@@ -117,10 +117,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 if ((dvBranch != null) && (dvBranch.Count > 0))
                 {
                     strBranchTable = this.commonLibAccessDAL.CreateTempTable(con,
-                                        "[" + strAppPath + "].TempSaleChnlBranch", dvBranch, "LookUpID");
+                                        "[" + strTempDBPath + "].TempSaleChnlBranch", dvBranch, "LookUpID");
 
                     sbSubQuery.Append("(");
-                    sbSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempSaleChnlBranch AS TB ON B.BranID = TB.IDFld)");
+                    sbSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempSaleChnlBranch AS TB ON B.BranID = TB.IDFld)");
                     if (showLicData == true)
                     {
                         for (int i = 0; i < dvBranch.Count; i++)
@@ -139,9 +139,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 if ((dvSalesChannel != null) && (dvSalesChannel.Count > 0))
                 {
                     strSaleChnTable = this.commonLibAccessDAL.CreateTempTable(con,
-                                            "[" + strAppPath + "].TempSalesChannel", dvSalesChannel, "LookUpID");
+                                            "[" + strTempDBPath + "].TempSalesChannel", dvSalesChannel, "LookUpID");
                     sbSubQuery.Append("(");
-                    sbSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempSalesChannel AS TS ON S.SaleChanID = TS.IDFld)");
+                    sbSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempSalesChannel AS TS ON S.SaleChanID = TS.IDFld)");
                     if (showLicData == true)
                     {
                         for (int i = 0; i < dvSalesChannel.Count; i++)
@@ -160,9 +160,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 if ((dvInsurer != null) && (dvInsurer.Count > 0))
                 {
                     strInsurerTable = this.commonLibAccessDAL.CreateTempTable(con,
-                                                "[" + strAppPath + "].TempInsurer", dvInsurer, "LookUpID");
+                                                "[" + strTempDBPath + "].TempInsurer", dvInsurer, "LookUpID");
                     sbSubQuery.Append("(");
-                    sbSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempInsurer as TI ON V.InsuID = TI.IDFld)");
+                    sbSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempInsurer as TI ON V.InsuID = TI.IDFld)");
                     if (showLicData == true)
                     {
                         for (int i = 0; i < dvInsurer.Count; i++)
@@ -180,20 +180,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
                 if ((dvGroup != null) && (dvGroup.Count > 0))
                 {
-                    strCustomerGroupTable = this.commonLibAccessDAL.CreateTempTable(con, "[" + strAppPath + "].TempGrouTable", dvGroup, "GrouId");
+                    strCustomerGroupTable = this.commonLibAccessDAL.CreateTempTable(con, "[" + strTempDBPath + "].TempGrouTable", dvGroup, "GrouId");
                     sbSubQuery.Append("(");
-                    sbSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempGrouTable AS TG ON V.GrouId = TG.IDFld)");
+                    sbSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempGrouTable AS TG ON V.GrouId = TG.IDFld)");
                     sbLicSubQuery.Append("(");
-                    sbLicSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempGrouTable AS TGT ON G.GrouId = TGT.IDFld)");
+                    sbLicSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempGrouTable AS TGT ON G.GrouId = TGT.IDFld)");
                 }
 
                 if ((dvPolicyHolder != null) && (dvPolicyHolder.Count > 0))
                 {
-                    strCustomerTable = this.commonLibAccessDAL.CreateTempTable(con, "[" + strAppPath + "].TempCustomer", dvPolicyHolder, "LookUpId");
+                    strCustomerTable = this.commonLibAccessDAL.CreateTempTable(con, "[" + strTempDBPath + "].TempCustomer", dvPolicyHolder, "LookUpId");
                     sbSubQuery.Append("(");
-                    sbSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempCustomer AS TC ON V.MembId = TC.IDFld)");
+                    sbSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempCustomer AS TC ON V.MembId = TC.IDFld)");
                     sbLicSubQuery.Append("(");
-                    sbLicSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempCustomer AS C ON M.MembId = C.IDFld)");
+                    sbLicSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempCustomer AS C ON M.MembId = C.IDFld)");
                 }
 
                 if (startDate != "" && endDate != "")

@@ -64,7 +64,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             string strSaleChnTable = "";
             string strInsurerTable = "";
             string strProductTable = "";
-            string strAppPath = "";
+            string strTempDBPath = "";
             string condition = "";
             string strLicAgCd = "";
             string vmgCondition = "";
@@ -83,7 +83,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             {
                 this.commonLibAccessDAL = new CommonLib(this.dataLibrary);
                 con = this.dataLibrary.GetConnection();
-                strAppPath = ConfigurationManager.AppSettings["TempDBPath"];
+                strTempDBPath = ConfigurationManager.AppSettings["TempDBPath"];
                 startDate = processParameters["StartDate"].Value.ToString();
                 endDate = processParameters["EndDate"].Value.ToString();
                 showLicData = (bool)processParameters["ShowLicData"].Value;
@@ -123,9 +123,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 if ((dvBranch != null) && (dvBranch.Count > 0))
                 {
                     strBranchTable = this.commonLibAccessDAL.CreateTempTable(con,
-                                            "[" + strAppPath + "].TempSaleChnlBranch", dvBranch, "LookUpID");
+                                            "[" + strTempDBPath + "].TempSaleChnlBranch", dvBranch, "LookUpID");
                     sbSubQuery.Append("(");
-                    sbSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempSaleChnlBranch as TB ON B.BranID = TB.IDFld)");
+                    sbSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempSaleChnlBranch as TB ON B.BranID = TB.IDFld)");
                     if (showLicData == true)
                     {
                         for (int i = 0; i < dvBranch.Count; i++)
@@ -144,9 +144,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 if ((dvSalesChannel != null) && (dvSalesChannel.Count > 0))
                 {
                     strSaleChnTable = this.commonLibAccessDAL.CreateTempTable(con,
-                                        "[" + strAppPath + "].TempSalesChannel", dvSalesChannel, "LookUpID");
+                                        "[" + strTempDBPath + "].TempSalesChannel", dvSalesChannel, "LookUpID");
                     sbSubQuery.Append("(");
-                    sbSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempSalesChannel as TS ON S.SaleChanID = TS.IDFld)");
+                    sbSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempSalesChannel as TS ON S.SaleChanID = TS.IDFld)");
                     if (showLicData == true)
                     {
                         for (int i = 0; i < dvSalesChannel.Count; i++)
@@ -165,9 +165,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 if ((dvInsurer != null) && (dvInsurer.Count > 0))
                 {
                     strInsurerTable = this.commonLibAccessDAL.CreateTempTable(con,
-                                                "[" + strAppPath + "].TempInsurer", dvInsurer, "LookUpID");
+                                                "[" + strTempDBPath + "].TempInsurer", dvInsurer, "LookUpID");
                     sbSubQuery.Append("(");
-                    sbSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempInsurer as TI ON V.InsuID = TI.IDFld)");
+                    sbSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempInsurer as TI ON V.InsuID = TI.IDFld)");
                     if (showLicData == true)
                     {
                         for (int i = 0; i < dvInsurer.Count; i++)
@@ -186,28 +186,28 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 if ((dvProduct != null) && (dvProduct.Count > 0))
                 {
                     strProductTable = this.commonLibAccessDAL.CreateTempTable(con,
-                                        "[" + strAppPath + "].TempProduct", dvProduct, "LookUpID");
+                                        "[" + strTempDBPath + "].TempProduct", dvProduct, "LookUpID");
                     sbSubQuery.Append("(");
-                    sbSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempProduct as TP ON V.ProdID = TP.IDFld)");
+                    sbSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempProduct as TP ON V.ProdID = TP.IDFld)");
                     showLicData = false;
                 }
 
                 if ((dvGroup != null) && (dvGroup.Count > 0))
                 {
-                    strCustomerGroupTable = this.commonLibAccessDAL.CreateTempTable(con, "[" + strAppPath + "].TempGrouTable", dvGroup, "GrouID");
+                    strCustomerGroupTable = this.commonLibAccessDAL.CreateTempTable(con, "[" + strTempDBPath + "].TempGrouTable", dvGroup, "GrouID");
                     sbSubQuery.Append("(");
-                    sbSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempGrouTable as TG ON V.GrouId = TG.IDFld)");      
+                    sbSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempGrouTable as TG ON V.GrouId = TG.IDFld)");      
                     sbLicSubQuery.Append("(");
-                    sbLicSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempGrouTable as G ON " + strTableRef + ".GrouId = G.IDFld)");                
+                    sbLicSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempGrouTable as G ON " + strTableRef + ".GrouId = G.IDFld)");                
                 }
 
                 if ((dvPolicyHolder != null) && (dvPolicyHolder.Count > 0))
                 {
-                    strCustomerTable = this.commonLibAccessDAL.CreateTempTable(con, "[" + strAppPath + "].TempCustomer", dvPolicyHolder, "LookUpId");
+                    strCustomerTable = this.commonLibAccessDAL.CreateTempTable(con, "[" + strTempDBPath + "].TempCustomer", dvPolicyHolder, "LookUpId");
                     sbSubQuery.Append("(");
-                    sbSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempCustomer as TC ON V.MembId = TC.IDFld)");
+                    sbSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempCustomer as TC ON V.MembId = TC.IDFld)");
                     sbLicSubQuery.Append("(");
-                    sbLicSubJoin.Append(" INNER JOIN [" + strAppPath + "].TempCustomer as C ON " + strTableRef + ".MembId = C.IDFld)");
+                    sbLicSubJoin.Append(" INNER JOIN [" + strTempDBPath + "].TempCustomer as C ON " + strTableRef + ".MembId = C.IDFld)");
                 }               
 
                 #endregion "Filter Conditions"
